@@ -1,0 +1,164 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Monocle;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Celeste.Mod.BoFHelper {
+    public class CS_Mil_meet_bof : CutsceneEntity {
+
+
+        private Player player;
+
+        private FinalBoss boss;
+
+        public const string Flag = "bof_ch2_meet_flag";
+
+        public CS_Mil_meet_bof(Player player) : base(true, false) {
+            this.player = player;
+            boss = new FinalBoss(player.Position + new Vector2(128f, -20f), new Vector2[0], 10, 0f, false, false, false); 
+        }
+
+        public override void OnBegin(Celeste.Level level)
+        {
+            Add(new Coroutine(Cutscene(level), true));
+        }
+
+        private IEnumerator Cutscene(Level level)
+        {
+            player.StateMachine.State = 0xB;
+
+            while (!player.OnSafeGround) {
+                yield return null;
+            }
+
+            yield return 0.5f;
+
+            player.Facing = Facings.Right;
+
+            yield return BadelineAppears();
+
+            yield return 1f;
+            yield return Textbox.Say("bof_ch2_meet_dialog", new Func<IEnumerator>[] {
+                MadelineApproach,
+            });
+
+
+
+
+
+            if (boss != null) {
+                Vanish(boss);
+            }
+
+
+            yield return 0.3f;
+            EndCutscene(level);
+        }
+
+        private IEnumerator MadelineApproach()
+        {
+            yield return 0.2f;
+
+            yield return player.DummyWalkTo(player.X + 16, false, 1f, false);
+
+            yield return 0.2f;
+            Monocle.MInput.Disabled = true;
+            yield return PlayerJump(Facings.Right, false, 1f, 0f);
+            Monocle.MInput.Disabled = false;
+
+
+            while (!player.OnSafeGround) {
+                yield return null;
+            }
+
+            yield return player.DummyWalkToExact((int)player.X + 24, false, 1f, false);
+
+            yield return 0.2f;
+        }
+
+        private IEnumerator PlayerJump(Facings facing, bool dashDuring, float dashX = 1, float dashY = 0)
+        {
+            this.player.Facing = facing;
+
+            this.player.DummyFriction = false;
+            this.player.DummyAutoAnimate = true;
+
+            this.player.Speed.X = (int)facing * 120;
+
+            this.player.Jump(true, true);
+            this.player.AutoJump = true;
+            this.player.AutoJumpTimer = 2f;
+
+            yield return 0.4f;
+
+
+
+            if (dashDuring) {
+                player.OverrideDashDirection = new Vector2(dashX, dashY);
+                player.StateMachine.State = player.StartDash();
+            }
+
+
+            yield break;
+        }
+
+        private IEnumerator BadelineAppears() {
+            Scene.Add(boss);
+            Audio.Play("event:/game/02_old_site/sequence_badeline_intro", boss.Position);
+            yield return 0.1f;
+            if (boss != null) {
+                boss.Sprite.OnFrameChange = null;
+            }
+            Level.Displacement.AddBurst(boss.Position + new Vector2(0f, -4f), 0.8f, 8f, 48f, 0.5f, null, null);
+            Input.Rumble(RumbleStrength.Light, RumbleLength.Medium);
+            yield return 0.1f;
+            yield return PanCamera(player.CameraTarget + new Vector2(20f, 0f), 1f, null);
+            yield return 2f;
+        }
+
+        private IEnumerator PanCamera(Vector2 to, float duration, Ease.Easer ease = null) {
+            if (ease == null)
+            {
+                ease = Ease.CubeInOut;
+            }
+            Vector2 from = this.Level.Camera.Position;
+            float t = 0f;
+            while (t < 1f)
+            {
+                yield return null;
+                this.Level.Camera.Position = from + (to - from) * ease(Math.Min(t, 1f));
+                t += Engine.DeltaTime / duration;
+            }
+        }
+
+        private void Vanish(Entity entity) {
+            Audio.Play("event:/char/badeline/disappear", entity.Position);
+            entity.SceneAs<Level>().Displacement.AddBurst(entity.Center, 0.5f, 24f, 96f, 0.4f, null, null);
+            entity.SceneAs<Level>().Particles.Emit(BadelineOldsite.P_Vanish, 12, entity.Center, Vector2.One * 6f);
+            entity.RemoveSelf();
+        }
+
+        public override void OnEnd(Celeste.Level level) {
+            if (WasSkipped && boss != null) {
+                if (boss.Sprite != null) {
+
+                    Vanish(boss);
+                }
+            }
+            level.CameraLockMode = Celeste.Level.CameraLockModes.None;
+
+            player.OverrideDashDirection = null;
+            level.Session.SetFlag(Flag);
+            player.StateMachine.State = 0;
+        }
+
+        public override void Render() {
+            if (boss.Sprite != null && boss.Sprite.CurrentAnimationFrame == 22) {
+                boss.Sprite.SetAnimationFrame(0);
+            }
+            base.Render();
+        }
+    }
+}
