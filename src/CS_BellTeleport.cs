@@ -7,7 +7,6 @@ using System.Collections;
 using Celeste;
 using Microsoft.Xna.Framework;
 using Monocle;
-using MonoMod.Utils;
 
 namespace Celeste.Mod.BoFHelper;
 
