@@ -107,7 +107,7 @@ public class CS_Mil_2ndmeet_bof : CutsceneEntity {
     {
         // Only a skipped scene reaches this point with the boss still present, because the normal
         // path has already called Vanish.
-        if (WasSkipped && boss != null && boss.Sprite != null)
+        if (WasSkipped && boss != null && boss.Sprite != null && boss.Scene != null)
         {
             Vanish(boss);
         }

@@ -101,7 +101,7 @@ public class CS_Mil_3rdmeet_bof : CutsceneEntity {
 
     public override void OnEnd(Level level)
     {
-        if (WasSkipped && boss != null && boss.Sprite != null)
+        if (WasSkipped && boss != null && boss.Sprite != null && boss.Scene != null)
         {
             Vanish(boss);
         }

@@ -122,7 +122,7 @@ namespace Celeste.Mod.BoFHelper {
 
         public override void OnEnd(Celeste.Level level) {
             if (WasSkipped && boss != null) {
-                if (boss.Sprite != null) {
+                if (boss.Sprite != null && boss.Scene != null) {
 
                     Vanish(boss);
                 }

@@ -103,6 +103,31 @@ public class BoFModuleTests : IDisposable {
         Assert.Empty(host.Level.Entities.FindAll<BadelineDummy>());
     }
 
+    [Theory]
+    [InlineData("sep_meetingthree_bof", "bof_ch1_meetingthree_flag")]
+    [InlineData("sep_heart_bof", "bof_ch1_heart_flag")]
+    [InlineData("mil_meet_bof", "bof_ch2_meet_flag")]
+    [InlineData("mil_2ndmeet_bof", "bof_ch2_2ndmeet_flag")]
+    [InlineData("mil_3rdmeet_bof", "bof_ch2_3rdmeet_flag")]
+    [InlineData("mil_lastmeet_bof", "bof_ch2_lastmeet_flag")]
+    public void SceneSkippedBeforeTheBossAppearsOrAfterItVanishedEnds(string trigger, string flag) {
+        foreach (bool vanished in new[] { false, true }) {
+            Host host = new Host(Chapter2, "b00");
+            new EventTrigger(trigger).OnEnter(host.Player);
+            bool appeared = false;
+            host.RunFrames(() => {
+                bool present = host.Level.Entities.FindFirst<FinalBoss>() != null;
+                appeared |= present;
+                return vanished ? !appeared || present : host.Player.StateMachine.State != 11;
+            });
+            host.Level.SkipCutscene();
+
+            Assert.True(host.Level.Session.GetFlag(flag));
+            Assert.Equal(0, host.Player.StateMachine.State);
+            Assert.Empty(host.Level.Entities.FindAll<FinalBoss>());
+        }
+    }
+
     [Fact]
     public void PrefixedEntitiesAreTakenAndOthersLeftToTheGame() {
         Host host = new Host(Chapter1, "b00");
