@@ -25,7 +25,7 @@ namespace Celeste.Mod.BoFHelper {
         }
 
         private IEnumerator Cutscene(Level level) {
-            player.StateMachine.State = 0xB;
+            player.StateMachine.State = 11;
 
             while (!player.OnSafeGround) {
                 yield return null;

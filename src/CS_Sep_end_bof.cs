@@ -27,7 +27,7 @@ namespace Celeste.Mod.BoFHelper {
         }
 
         private IEnumerator Cutscene(Level level) {
-            player.StateMachine.State = 0xB;
+            player.StateMachine.State = 11;
             player.Dashes = 1;
             yield return 0.5f;
 
@@ -77,7 +77,7 @@ namespace Celeste.Mod.BoFHelper {
             yield return 2f;
 
             MInput.Disabled = false;
-            player.StateMachine.State = 0xB;
+            player.StateMachine.State = 11;
             yield break;
         }
 

@@ -26,7 +26,7 @@ namespace Celeste.Mod.BoFHelper {
         }
 
         private IEnumerator Cutscene(Level level) {
-            player.StateMachine.State = 0xB;
+            player.StateMachine.State = 11;
             player.Dashes = 1;
 
             while (!player.OnSafeGround) {
