@@ -71,7 +71,7 @@ namespace Celeste.Mod.BoFHelper {
             player.StateMachine.State = 2;
             player.DashDir.X = 1;
             player.DashDir.Y = -1;
-            player.OverrideDashDirection = new Microsoft.Xna.Framework.Vector2?(new Vector2(player.DashDir.X, player.DashDir.Y));
+            player.OverrideDashDirection = new Vector2(player.DashDir.X, player.DashDir.Y);
             player.StartDash();
 
             yield return 2f;
@@ -121,7 +121,7 @@ namespace Celeste.Mod.BoFHelper {
             this.Level.Displacement.AddBurst(this.badeline.Center, 0.5f, 8f, 32f, 0.5f, null, null);
             this.player.Dashes = 1;
             this.badeline.Sprite.Scale.X = -1;
-            yield return this.badeline.FloatTo(this.player.Center + new Vector2(-18f, -10f), new int?(1), false, false, false);
+            yield return this.badeline.FloatTo(this.player.Center + new Vector2(-18f, -10f), 1, false, false, false);
             yield return 0.2f;
             yield break;
         }
