@@ -20,7 +20,7 @@ namespace Celeste.Mod.BoFHelper {
             boss = new FinalBoss(player.Position + new Vector2(64f, -20f), new Vector2[0], 10, 0f, false, false, false); 
         }
 
-        public override void OnBegin(Celeste.Level level) {
+        public override void OnBegin(Level level) {
             Add(new Coroutine(Cutscene(level), true));
         }
 
@@ -100,14 +100,14 @@ namespace Celeste.Mod.BoFHelper {
             entity.RemoveSelf();
         }
 
-        public override void OnEnd(Celeste.Level level) {
+        public override void OnEnd(Level level) {
             if (WasSkipped && boss != null) {
                 if (boss.Sprite != null && boss.Scene != null) {
 
                     Vanish(boss);
                 }
             }
-            level.CameraLockMode = Celeste.Level.CameraLockModes.None;
+            level.CameraLockMode = Level.CameraLockModes.None;
 
             level.Session.SetFlag(Flag);
             player.StateMachine.State = 0;

@@ -20,7 +20,7 @@ namespace Celeste.Mod.BoFHelper {
             boss = new FinalBoss(player.Position + new Vector2(128f, -20f), new Vector2[0], 10, 0f, false, false, false); 
         }
 
-        public override void OnBegin(Celeste.Level level)
+        public override void OnBegin(Level level)
         {
             Add(new Coroutine(Cutscene(level), true));
         }
@@ -64,9 +64,9 @@ namespace Celeste.Mod.BoFHelper {
             yield return player.DummyWalkTo(player.X + 16, false, 1f, false);
 
             yield return 0.2f;
-            Monocle.MInput.Disabled = true;
+            MInput.Disabled = true;
             yield return PlayerJump(Facings.Right, false, 1f, 0f);
-            Monocle.MInput.Disabled = false;
+            MInput.Disabled = false;
 
 
             while (!player.OnSafeGround) {
@@ -140,14 +140,14 @@ namespace Celeste.Mod.BoFHelper {
             entity.RemoveSelf();
         }
 
-        public override void OnEnd(Celeste.Level level) {
+        public override void OnEnd(Level level) {
             if (WasSkipped && boss != null) {
                 if (boss.Sprite != null && boss.Scene != null) {
 
                     Vanish(boss);
                 }
             }
-            level.CameraLockMode = Celeste.Level.CameraLockModes.None;
+            level.CameraLockMode = Level.CameraLockModes.None;
 
             player.OverrideDashDirection = null;
             level.Session.SetFlag(Flag);

@@ -21,7 +21,7 @@ namespace Celeste.Mod.BoFHelper {
             this.gondola = gondola;
         }
 
-        public override void OnBegin(Celeste.Level level) {
+        public override void OnBegin(Level level) {
             level.RegisterAreaComplete();
             Add(new Coroutine(Cutscene(level), true));
         }
@@ -126,7 +126,7 @@ namespace Celeste.Mod.BoFHelper {
             yield break;
         }
 
-        public override void OnEnd(Celeste.Level level) {
+        public override void OnEnd(Level level) {
             level.CompleteArea(true, false, false);
         }
     }

@@ -21,7 +21,7 @@ namespace Celeste.Mod.BoFHelper {
             boss = new FinalBoss(player.Position + new Vector2(72, -72), new Vector2[0], 10, 0f, false, false, false); 
         }
 
-        public override void OnBegin(Celeste.Level level)
+        public override void OnBegin(Level level)
         {
             Add(new Coroutine(Cutscene(level), true));
         }
@@ -107,7 +107,7 @@ namespace Celeste.Mod.BoFHelper {
             }
         }
 
-        public override void OnEnd(Celeste.Level level) {
+        public override void OnEnd(Level level) {
             if (WasSkipped && boss != null) {
                 if (boss.Sprite != null && boss.Scene != null) {
 
@@ -115,7 +115,7 @@ namespace Celeste.Mod.BoFHelper {
                 }
             }
             level.Session.SetFlag(Flag);
-            level.CameraLockMode = Celeste.Level.CameraLockModes.None;
+            level.CameraLockMode = Level.CameraLockModes.None;
             player.StateMachine.State = 0;
         }
 

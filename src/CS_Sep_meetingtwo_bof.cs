@@ -20,7 +20,7 @@ namespace Celeste.Mod.BoFHelper {
             this.player = player;
         }
 
-        public override void OnBegin(Celeste.Level level)
+        public override void OnBegin(Level level)
         {
             Add(new Coroutine(Cutscene(level), true));
         }
@@ -80,7 +80,7 @@ namespace Celeste.Mod.BoFHelper {
             }
         }
 
-        public override void OnEnd(Celeste.Level level) {
+        public override void OnEnd(Level level) {
             if (WasSkipped && badeline != null) {
                 if (badeline.Sprite != null) {
                     badeline.Vanish();
